@@ -33,8 +33,8 @@ public class GameEndLayer : MonoBehaviour
 
             StartCoroutine(ShowLoveStar(gameParticel, i * 0.5f));
             // Three hearts need moves within best+0, two within best+2, one always; e.g. best 5
-            // with 8 moves gives two hearts.
-            if (UserMoves > GameBest + (2 - i) * 2)
+            // with 7 moves gives two hearts.
+            if (UserMoves > GameBest + (1 - i) * 2)
             {
                 break;
             }

@@ -48,7 +48,7 @@ public class GameLevelScrollItem : MonoBehaviour
 
                 GameObject testLOve = transform.Find("img_heart0" + (i + 1)).gameObject;
                 testLOve.SetActive(true);
-                if (int.Parse(userStep) > int.Parse(levelStep) + (2 - i) * 2)
+                if (int.Parse(userStep) > int.Parse(levelStep) + (1 - i) * 2)
                 {
                     break;
                 }

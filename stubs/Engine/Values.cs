@@ -121,7 +121,7 @@ namespace UnityEngine
         /// <summary>The folder named by GAME_DATA, else "data" under the working folder.</summary>
         public static readonly string persistentDataPath = Directory.CreateDirectory(
             Environment.GetEnvironmentVariable("GAME_DATA") ?? Path.Combine(Environment.CurrentDirectory, "data")).FullName;
-        public static string productName = "HelloMyRabbit";
+        public static string productName = "RabbitPuzzle";
         public static RuntimePlatform platform => RuntimePlatform.Android;
 
         /// <summary>From the environment's language: zh_CN, zh_TW and zh_HK are Chinese, else English.</summary>

@@ -19,7 +19,8 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         static int inFlight;
-        internal static int InFlight => inFlight;
+        /// <summary>Requests not yet answered.</summary>
+        public static int InFlight => inFlight;
         readonly Task<(string text, string error)> request;
 
         public WWW(string url, WWWForm form)

@@ -70,7 +70,7 @@ public static class Scenes
     {
         var tip = Prefab("GameTipLayer", 0, 0.4f, 1, 0.4f, 0, 80);
         Picture("Img_TipBg", tip.transform, 0, 0, 1, 1);
-        tip.AddComponent<GameTipLayer>().nodeTipText = Label("Txt_Tip", tip.transform, 0.5f, 0.5f, "");
+        tip.AddComponent<GameTipLayer>().nodeTipText = Label("Txt_Message", tip.transform, 0.5f, 0.5f, "");
         return tip;
     }
 

@@ -53,6 +53,18 @@ public abstract class Play : IDisposable
         Engine.Run(0.1f);
     }
 
+    /// <summary>Runs the loop until the condition holds, for at most the given seconds.</summary>
+    protected static void Until(Func<bool> condition, float seconds = 10)
+    {
+        for (float t = 0; !condition(); t += Host.FrameTime)
+        {
+            Assert.True(t < seconds, "waited " + seconds + " s in vain");
+            Engine.Frame(Host.FrameTime);
+        }
+    }
+
+    protected static string Tip => Find("GameTipLayer(Clone)")?.transform.Find("Txt_Message").GetComponent<Text>().text;
+
     protected static void Tap(string name, int n = 1)
     {
         Assert.True(Host.Tap(name, n), "no button " + name);

@@ -209,6 +209,9 @@ public partial class LevelMoveShow : MonoBehaviour
         {
             Destroy(transform.GetChild(i).gameObject);
         }
+        // Destroy takes effect at the end of the frame, so the old blocks are detached now and
+        // the tag lookups below see only the new level's blocks.
+        transform.DetachChildren();
 
         int LevelCellNum = (int)Mathf.Sqrt(LevelInfo.Length);
         //添加新的节点

@@ -242,6 +242,7 @@ namespace UnityEngine
         }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
+        public void DetachChildren() { foreach (var child in children.ToList()) child.SetParent(null); }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

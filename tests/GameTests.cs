@@ -160,7 +160,7 @@ public class GameTests : Play
         Tap("Toggle_Order");
         Assert.Equal("NO." + stored.ToString("D4"), Text("Txt_LevelID"));
         var first = Find("LevelItem(Clone)");
-        Assert.Equal(first.transform.Find("Cell").childCount, Rows("Select * from LockMe where LevelID = " + stored).Single()["LevelInfo"].Count(c => c != '0'));
+        Assert.Equal(first.transform.Find("Cell").childCount, Rows("Select * from LockMe order by LevelID desc limit 1").Single()["LevelInfo"].Count(c => c != '0'));
         Tap("Btn_Select");
         Assert.Equal(0, Count("GameLevelLayer(Clone)"));
         Assert.Equal("NO." + stored.ToString("D4"), Text("Txt_ID"));

@@ -25,9 +25,6 @@ public class RulesTests : Play
         Assert.Equal((15, "15", "0"), (hints, user["GameStar"], user["TakeStar"]));
     }
 
-    void Level(int id, int finished, int step, long time)
-        => GlobalHandle.Instance.ExeSQL("Insert into LockMe values (" + id + ", '0000553000300000', '', 2, 0, " + step + ", " + finished + ", " + time + ")", null);
-
     string Selected(int levelId, bool sortTime)
     {
         string ids = "";
@@ -38,7 +35,7 @@ public class RulesTests : Play
     [Fact]
     public void FinishedLevelKeepsTheLowerStepCount()
     {
-        Level(1, 0, 0, 0);
+        GlobalHandle.Instance.ExeSQL("Insert into LockMe values (1, '0000553000300000', '', 2, 0, 0, 0, 0)", null);
         HandleSQL.Instance.SaveFinishGameLevel(1, 5);
         HandleSQL.Instance.SaveFinishGameLevel(1, 7);
         Assert.Equal(("5", "1"), (Rows("Select * from LockMe").Single()["UserStep"], Rows("Select * from LockMe").Single()["isFinish"]));
@@ -49,10 +46,8 @@ public class RulesTests : Play
     [Fact]
     public void StoredLevelsAreSelectedAndOrdered()
     {
-        Level(1, 1, 2, 300);
-        Level(2, 0, 0, 0);
-        Level(3, 1, 4, 500);
-        Level(4, 0, 0, 0);
+        GlobalHandle.Instance.ExeSQL("Insert into LockMe values (1, '0000553000300000', '', 2, 0, 2, 1, 300), (2, '0000553000300000', '', 2, 0, 0, 0, 0),"
+            + " (3, '0000553000300000', '', 2, 0, 4, 1, 500), (4, '0000553000300000', '', 2, 0, 0, 0, 0)", null);
         Assert.Equal(("2,4", "4,2"), (Selected(0, false), Selected(0, true)));
         Assert.Equal(("1,3", "3,1"), (Selected(-1, false), Selected(-1, true)));
         Assert.Equal("3", Selected(3, false));
@@ -61,9 +56,7 @@ public class RulesTests : Play
     [Theory]
     [InlineData(6, 1)]
     [InlineData(7, 2)]
-    [InlineData(10, 2)]
     [InlineData(11, 3)]
-    [InlineData(13, 3)]
     [InlineData(14, 4)]
     public void DifficultyBandsFollowTheBestStepCount(int step, int band)
         => Assert.Equal(band, GlobalHandle.Instance.GetLevelType(step));

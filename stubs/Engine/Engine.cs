@@ -36,8 +36,6 @@ namespace UnityEngine
         /// <summary>Every line that the game printed (logs, sounds, adverts, shares, URLs).</summary>
         public static readonly List<string> Printed = new List<string>();
         public static string ActiveScene { get; private set; }
-        /// <summary>While a web request is in flight, a frame takes its real time.</summary>
-        public static bool PaceWhileWaiting = true;
 
         public static void RegisterScene(string name, Action build) => builders[name] = build;
         internal static void LoadScene(string name) => sceneToLoad = name;
@@ -50,7 +48,8 @@ namespace UnityEngine
 
         public static void Frame(float frameTime)
         {
-            if (PaceWhileWaiting && WWW.InFlight > 0) System.Threading.Thread.Sleep((int)(frameTime * 1000));
+            // While a web request is in flight, a frame takes its real time.
+            if (WWW.InFlight > 0) System.Threading.Thread.Sleep((int)(frameTime * 1000));
             frameCount++;
             Time.time += frameTime;
             Time.deltaTime = frameTime;

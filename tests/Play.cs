@@ -28,7 +28,7 @@ public abstract class Play : IDisposable
     {
         Engine.Reset();
         PlayerPrefs.DeleteAll();
-        HandleSQL sql = HandleSQL.Instance;
+        _ = HandleSQL.Instance;
         GlobalHandle.Instance.ExeSQL("Delete from Userinfo", null);
         GlobalHandle.Instance.ExeSQL("Delete from LockMe", null);
         UnityEngine.Purchasing.UnityPurchasing.TestPays = false;

@@ -17,21 +17,18 @@ public static class Scenes
     {
         var node = new GameObject(name);
         if (parent != null) node.transform.SetParent(parent, false);
-        var rect = (RectTransform)node.transform;
-        rect.anchorMin = new Vector2(x0, y0);
-        rect.anchorMax = new Vector2(x1, y1);
-        rect.sizeDelta = new Vector2(width, height);
-        return node;
+        return Lay(node, x0, y0, x1, y1, width, height);
     }
 
     static GameObject Prefab(string name, float x0, float y0, float x1, float y1, float width = 0, float height = 0)
+        => Lay(GameObject.Prefab(name), x0, y0, x1, y1, width, height);
+
+    static GameObject Lay(GameObject node, float x0, float y0, float x1, float y1, float width, float height)
     {
-        var prefab = GameObject.Prefab(name);
-        var rect = (RectTransform)prefab.transform;
-        rect.anchorMin = new Vector2(x0, y0);
-        rect.anchorMax = new Vector2(x1, y1);
-        rect.sizeDelta = new Vector2(width, height);
-        return prefab;
+        node.transform.anchorMin = new Vector2(x0, y0);
+        node.transform.anchorMax = new Vector2(x1, y1);
+        node.transform.sizeDelta = new Vector2(width, height);
+        return node;
     }
 
     static GameObject Label(string name, Transform parent, float x, float y, string text)

@@ -151,14 +151,8 @@ namespace UnityEngine
     {
         public static string deviceName => Environment.MachineName;
         /// <summary>Steady for the machine: a hash of its id.</summary>
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                string id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
-                return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(id))).ToLowerInvariant();
-            }
-        }
+        public static readonly string deviceUniqueIdentifier = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(
+            System.Text.Encoding.UTF8.GetBytes(File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName))).ToLowerInvariant();
     }
 
     /// <summary>No renderer is rebuilt: a screenshot is a blank PNG of the screen's size.</summary>

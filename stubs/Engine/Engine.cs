@@ -131,11 +131,12 @@ namespace UnityEngine
         /// <summary>The active objects of the loaded scene and those that DontDestroyOnLoad keeps.</summary>
         public static IEnumerable<GameObject> Objects() => roots.ToList().SelectMany(r => Tree(r, true));
 
-        static List<MonoBehaviour> Behaviours() => Objects().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+        static List<MonoBehaviour> Behaviours() => Behaviours(Objects());
+        static List<MonoBehaviour> Behaviours(IEnumerable<GameObject> objects) => objects.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
         internal static void AwakeTree(GameObject g)
         {
-            foreach (var b in Tree(g, true).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList()) AwakeOne(b);
+            foreach (var b in Behaviours(Tree(g, true))) AwakeOne(b);
         }
 
         static void AwakeOne(MonoBehaviour b)

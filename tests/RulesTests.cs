@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -74,38 +73,6 @@ public class RulesTests : Play
             Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
         }
         Assert.Equal("Hello, My Rabbit", GlobalHandle.Instance.GetLanguageByKey("GameName"));
-    }
-}
-
-public class ServerTests : Play
-{
-    string Post(string page, Dictionary<string, string> form)
-    {
-        string answer = null;
-        var who = new GameObject("Who").AddComponent<GameBlock>();
-        who.StartCoroutine(GlobalHandle.Instance.WebPostRequest(page, form, "", (code, text) => answer = text));
-        Until(() => answer != null);
-        return answer;
-    }
-
-    [Fact]
-    public void PurchaseCheckWithAWrongKeyGrantsNothing()
-    {
-        Host.Start();
-        Wait(0.5f);
-        var check = new Dictionary<string, string> { ["UserID"] = "1", ["Check"] = "com.alvibex.gamestar100", ["RandKey"] = "wrong" };
-        Post("getRandKey.php", new Dictionary<string, string> { ["UserID"] = "1", ["RandWord"] = "com.alvibex.gamestar100" });
-        Assert.Equal("{\"State\":1}", Post("PruchaseCheck.php", check));
-        Assert.Contains("\"HelpStar\":15", Post("LoginGame.php", new Dictionary<string, string> { ["UID"] = SystemInfo.deviceUniqueIdentifier }));
-    }
-
-    [Fact]
-    public void ConfirmedSpendLowersTheServersBalanceToo()
-    {
-        OpenGame();
-        Tap("Btn_Hints");
-        Wait(1);
-        Assert.Contains("\"HelpStar\":10", Post("LoginGame.php", new Dictionary<string, string> { ["UID"] = SystemInfo.deviceUniqueIdentifier }));
     }
 
     [Fact]

@@ -19,6 +19,8 @@ public abstract class Play : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId));
         Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
+        // A test holds its pool thread while it runs the loop; the web requests and the server need others at once.
+        System.Threading.ThreadPool.SetMinThreads(16, 16);
     }
 
     static int nextPort = 5200 + Environment.ProcessId % 1000;

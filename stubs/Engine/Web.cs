@@ -30,6 +30,7 @@ namespace UnityEngine
             if (!string.IsNullOrEmpty(server)) uri = new Uri(new Uri(server), uri.PathAndQuery);
             Interlocked.Increment(ref inFlight);
             request = Post(uri, form);
+            request.ContinueWith(_ => Interlocked.Decrement(ref inFlight), TaskContinuationOptions.ExecuteSynchronously);
         }
 
         static async Task<(string, string)> Post(Uri uri, WWWForm form)
@@ -43,10 +44,6 @@ namespace UnityEngine
             catch (Exception e)
             {
                 return ("", e.Message);
-            }
-            finally
-            {
-                Interlocked.Decrement(ref inFlight);
             }
         }
 

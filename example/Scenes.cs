@@ -150,8 +150,8 @@ public static class Scenes
 
         var lines = Node("Panel_Line", panel.transform, BoardX, BoardY, BoardX, BoardY, BoardSize.x, BoardSize.y);
         Node("showLine", lines.transform, 0, 0, 1, 1);
-        // A bar along its x axis, turned a quarter so that LevelLineShow's turns lay it along the diagonals.
-        var line = Piece("Img_Line", 385, 2, true);
+        // A bar along its x axis, turned a quarter so that LevelLineShow's turns lay it along the diagonals; it sets the length.
+        var line = Piece("Img_Line", 10, 2, true);
         line.transform.localRotation = Quaternion.Euler(0, 0, 90);
         lines.AddComponent<LevelLineShow>().cellLine = line;
 

@@ -74,7 +74,7 @@ public class GameScene : MonoBehaviour
     {
         // Copied so that edits here do not touch the list item's dictionary.
         gamePlayInfo = new Dictionary<string, string>(playInfo);
-        gamePlayInfo["gamePlayInfo"] = "0";
+        gamePlayInfo["UserStep"] = "0";
         gamePlayInfo["CurrentStep"] = "0";
         isInHintsGame = false;
         SavePlayInfo();
@@ -156,9 +156,10 @@ public class GameScene : MonoBehaviour
         {
             Dictionary<string, string> newPlayInfo = list[0] as Dictionary<string, string>;
             gamePlayInfo = new Dictionary<string, string>(newPlayInfo);
-            gamePlayInfo["gamePlayInfo"] = "0";
+            gamePlayInfo["UserStep"] = "0";
             gamePlayInfo["CurrentStep"] = "0";
             Debug.Log(gamePlayInfo["LevelInfo"]);
+            SavePlayInfo();
             UpdateGameLayer();
         });
 

@@ -61,7 +61,7 @@ public class GameSceneHelp : MonoBehaviour
     private void HaveSeleLevelToPlay(Dictionary<string, string> playInfo)
     {
         gamePlayInfo = new Dictionary<string, string>(playInfo);
-        gamePlayInfo["gamePlayInfo"] = "0";
+        gamePlayInfo["UserStep"] = "0";
         gamePlayInfo["CurrentStep"] = "0";
         SavePlayInfo();
         UpdateGameLayer();

@@ -137,6 +137,8 @@ public class GlobalHandle
     {
         string ImgName = "ShareImg.png";
         string screenShotPath = Application.persistentDataPath + "/" + ImgName;
+        // An earlier share's image is removed, so the wait below is for the new one.
+        File.Delete(screenShotPath);
         ScreenCapture.CaptureScreenshot(ImgName);
         while (!File.Exists(screenShotPath))
         {

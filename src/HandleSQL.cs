@@ -85,6 +85,13 @@ public class HandleSQL
         GlobalHandle.Instance.ExeSQL(strSql, (ArrayList backList) =>
         {
             Dictionary<string, string> backDic = (Dictionary<string, string>)backList[0];
+            // Before the first login has been saved there is no Userinfo row. It is made with the
+            // new-install values that GetPlayerStar shows, so that a spend is kept.
+            if (backDic.Count == 0)
+            {
+                SaveWebStar(15, 1, 0);
+                backDic = new Dictionary<string, string> { { "TakeStar", "0" }, { "GameStar", "15" } };
+            }
             int takeStar = int.Parse( backDic["TakeStar"]);
             int gameStar = int.Parse(backDic["GameStar"]);
 

@@ -67,7 +67,7 @@ public class HomeScene : MonoBehaviour
 
     public void BtnClick_RateApp()
     {
-        Application.OpenURL("market://details?id=" + Application.productName);
+        Application.OpenURL("market://details?id=" + Application.identifier);
         GameObject.FindWithTag("Sound").GetComponent<HandleSound>().Sound_Btn();
     }
 

@@ -45,7 +45,7 @@ public class LevelActionShow : MonoBehaviour
         float Radina = Mathf.Atan(showRunPanelSize.y / showRunPanelSize.x);
 
         List<Vector2> HaveShowPointList = new List<Vector2>();
-        for (int i = 0; i < CellNum - 1; i++)
+        for (int i = 0; i < CellNum; i++)
         {
             Vector2 perPoint = new Vector2(0, 0);
             // The centre of step i along the lower-right edge, at odd half-cells: 0.5, 1.5 and so
@@ -56,8 +56,8 @@ public class LevelActionShow : MonoBehaviour
         }
         GameObject inJump = GameObject.Find("Img_InJump");
         GameObject outJump = GameObject.Find("Img_OutJump");
-        // Turns the position of '5' into a row index. CellNum - 1 points exist, so '5' in the last
-        // row would go past the list.
+        // Turns the position of '5' into a row index, one point for each of the CellNum rows. The
+        // boat's head never sits in the last column, so the + 1 keeps it in its own row.
         int random = (LevelInfo.IndexOf('5') + 1) / CellNum;
         Vector2 InPoint = HaveShowPointList[random];
         Vector2 OutPoint = new Vector2(0, 0);

@@ -7,7 +7,7 @@ public class LevelLineShow : MonoBehaviour
 
     /// <summary>
     /// Anchor and pivot sit at the line's start, and the zero position places it exactly on point.
-    /// Center picks the pivot's y edge, 0 or 1.
+    /// Center picks the pivot's y edge, 0 or 1. The line runs height units along its x axis.
     /// </summary>
     void MakeShowLine(float height,float rotateDu,Vector2 point,int Center)
     {
@@ -17,6 +17,7 @@ public class LevelLineShow : MonoBehaviour
         showLine.transform.SetParent(showLinePanel.transform);
         tmpRectTransform.Rotate(new Vector3(0, 0, rotateDu));
         tmpRectTransform.localScale = new Vector3(1, 1, 1);
+        tmpRectTransform.sizeDelta = new Vector2(height, tmpRectTransform.sizeDelta.y);
         tmpRectTransform.anchorMax = point;
         tmpRectTransform.anchorMin = point;
         tmpRectTransform.pivot = new Vector2(0, Center);

@@ -285,6 +285,8 @@ public partial class LevelMoveShow : MonoBehaviour
             Vector2 nodeSize = GetComponent<RectTransform>().sizeDelta;
             if (Input.GetTouch(0).phase == TouchPhase.Began)
             {
+                // A touch that begins off the board selects nothing.
+                preTouchObj = null;
                 Vector3 mouseworldPoint = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
                 Vector2 pp = new Vector2(mouseworldPoint.x, mouseworldPoint.y);
                 RaycastHit2D hit = Physics2D.Raycast(pp, Camera.main.transform.forward);
@@ -309,9 +311,8 @@ public partial class LevelMoveShow : MonoBehaviour
             }
             if (Input.GetTouch(0).phase == TouchPhase.Moved)
             {
-                // Move deltas are in screen pixels relative to where the touch began, not in board
-                // units.
-                Vector3 mouseLocalPoint = new Vector3(Input.GetTouch(0).position.x - gameTouchBegin.x, Input.GetTouch(0).position.y - gameTouchBegin.y, 0);
+                // The move from where the touch began, turned from screen pixels into board units.
+                Vector3 mouseLocalPoint = transform.InverseTransformPoint(Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position)) - transform.InverseTransformPoint(Camera.main.ScreenToWorldPoint(gameTouchBegin));
                 TouchMove(mouseLocalPoint, nodeSize);
 
                 return;
@@ -485,7 +486,7 @@ public partial class LevelMoveShow : MonoBehaviour
         // to 2 cells.
         int step = (int)(ItemMoveLength / ItemCellWidth+0.5);
         // A turn only applies when it matches the block's axis. Otherwise step is ignored and the
-        // block snaps back to its old cell, but step still counts as a move below.
+        // block snaps back to its old cell, which counts no move below.
         if (ItemMoveTurn == 1 && blockNameStr == "210")
         {
             ItemTag = ItemTag + step * 100;
@@ -512,7 +513,7 @@ public partial class LevelMoveShow : MonoBehaviour
         RectTransform itemRect = preTouchObj.GetComponent<RectTransform>();
         itemRect.anchorMin = ItemPoint;
         itemRect.anchorMax = ItemPoint;
-        if (step != 0)
+        if (ItemTag != itemLocal.GetBlockTag())
         {
             SendMessageUpwards("UserHaveMoveSetp");
             GameObject.FindWithTag("Sound").GetComponent<HandleSound>().Sound_MoveBoat();

@@ -23,9 +23,9 @@ public class NodeJumpAction : MonoBehaviour
     {
         nodeFinishJump = jumpfinish;
 
-        // Step count is derived from the current frame's deltaTime, rounded; e.g. 0.5 s at 0.02 s
-        // gives 25 steps. A zero step count makes the per-step divisions below infinite.
-        nodeJumpNum = (int)((jumpTime / Time.deltaTime) + 0.5);
+        // Step count is derived from the physics timestep, rounded; e.g. 0.5 s at 0.02 s gives 25
+        // steps. A zero step count makes the per-step divisions below infinite.
+        nodeJumpNum = (int)((jumpTime / Time.fixedDeltaTime) + 0.5);
         haveJumpNum = 0;
         nodeEachHeight = jumpHeight / (float)nodeJumpNum;
 
@@ -65,10 +65,11 @@ public class NodeJumpAction : MonoBehaviour
                 //ju wei
                 transform.localPosition = nodeEndPoint;
 
-                // The callback runs before the counters reset and must not be null.
-                nodeFinishJump();
+                // The counters reset before the callback, which must not be null and may start the
+                // next jump.
                 haveJumpNum = 0;
                 nodeJumpNum = 0;
+                nodeFinishJump();
             }
 
         }

@@ -148,6 +148,12 @@ public class ShopLayer : MonoBehaviour
         StartCoroutine(GlobalHandle.Instance.WebPostRequest("PruchaseCheck.php", dic, UserIDStr + CheckID, (EndCode, WebStr) =>
         {
             Debug.LogFormat("PruchaseCheck:{0},{1}", EndCode, WebStr);
+            // A failed request only closes the wait overlay.
+            if (EndCode == 1)
+            {
+                Destroy(showWait);
+                return;
+            }
             LitJson.JsonData jd = LitJson.JsonMapper.ToObject(WebStr);
 
             // On success the server's UserID replaces the stored one before stars are saved; any

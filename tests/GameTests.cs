@@ -47,6 +47,11 @@ public class GameTests : Play
         Assert.Equal(6, Count("Img_Line(Clone)"));
         Assert.Equal((1, 1, 1), (Count("Block_Boat(Clone)"), Count("Block_Su(Clone)"), Count("Img_WaitRabbit(Clone)")));
         Assert.Equal("Block_Boat(Clone)", Find("Img_JumpRabbit(Clone)").transform.parent.gameObject.name);
+        float lineLength = Mathf.Sqrt(Mathf.Pow(Scenes.BoardSize.x / 2, 2) + Mathf.Pow(Scenes.BoardSize.y / 2, 2));
+        Assert.All(Engine.Objects().Where(g => g.name == "Img_Line(Clone)"), line => Assert.Equal(lineLength, line.transform.rect.width, 0.01));
+        Find("GameScene").SendMessage("HaveSeleLevelToPlay", new Dictionary<string, string> { ["LevelID"] = "2", ["LevelInfo"] = "0000000000305530", ["LevelStep"] = "2" });
+        Wait(1.5f);
+        Assert.Equal("Block_Boat(Clone)", Find("Img_JumpRabbit(Clone)").transform.parent.gameObject.name);
     }
 
     [Fact]
@@ -56,10 +61,18 @@ public class GameTests : Play
         Rect boat = Find("Block_Boat(Clone)").transform.ScreenRect;
         Drag(0, 1, 4, 2, 4);
         Drag(0, 1, 3, 2, 4);
+        Engine.Touch(TouchPhase.Began, Cell(2, 1, 4));
+        Engine.Frame(Host.FrameTime);
+        Engine.Touch(TouchPhase.Ended, Cell(2, 1, 4));
+        Engine.Frame(Host.FrameTime);
+        Host.Drag(1, 1, Cell(2, 2, 4).x, Cell(2, 2, 4).y);
         Assert.Equal("Moves: 0", Text("Txt_Moves"));
         Assert.Equal(boat, Find("Block_Boat(Clone)").transform.ScreenRect);
         Drag(2, 1, 1, 1, 4);
         Assert.Equal("Moves: 1", Text("Txt_Moves"));
+        Find("GameScene").transform.localScale = new Vector3(0.5f, 0.5f, 1);
+        Drag(0, 1, 4, 2, 4);
+        Assert.Equal(102, Find("Block_Boat(Clone)").GetComponent<GameBlock>().GetBlockTag());
     }
 
     [Fact]
@@ -128,6 +141,18 @@ public class GameTests : Play
         Assert.True(Printed("sound: NotSelect"));
         PlayAnswer("3112122,5420121,", 4);
         Until(() => Find("GameEndLayer(Clone)") != null);
+    }
+
+    [Fact]
+    public void HintBeforeTheLoginIsSavedIsKept()
+    {
+        OpenGame();
+        GlobalHandle.Instance.ExeSQL("Delete from Userinfo", null);
+        Tap("Btn_Hints");
+        Assert.Equal("Hints 10", Text("Txt_Hints"));
+        Wait(1);
+        var user = Rows("Select * from Userinfo").Single();
+        Assert.Equal(("10", "0"), (user["GameStar"], user["TakeStar"]));
     }
 
     [Fact]

@@ -71,7 +71,7 @@ public class HomeTests : Play
     {
         Host.Start();
         Tap("Btn_Rate");
-        Assert.True(Printed("open URL: market://details?id=" + Application.productName));
+        Assert.True(Printed("open URL: market://details?id=" + Application.identifier));
     }
 
     [Fact]

@@ -95,12 +95,19 @@ public abstract class Play : IDisposable
         Wait(1.5f);
     }
 
+    /// <summary>The centre of cell (x, y) on the screen.</summary>
+    protected static Vector2 Cell(int x, int y, int cellNum)
+    {
+        Rect board = Find("Panel_Move").transform.ScreenRect;
+        return new Vector2(board.x + board.width / 2 + board.width / (2 * cellNum) * (y - x), board.y + board.height / (2 * cellNum) * (x + y + 1));
+    }
+
     /// <summary>Drags a block from the centre of cell (x, y) by that many cells in that turn, as the hints number them.</summary>
     protected static void Drag(int x, int y, int turn, float cells, int cellNum)
     {
         Rect board = Find("Panel_Move").transform.ScreenRect;
         float width = board.width, height = board.height;
-        Vector2 from = new Vector2(board.x + width / 2 + width / (2 * cellNum) * (y - x), board.y + height / (2 * cellNum) * (x + y + 1));
+        Vector2 from = Cell(x, y, cellNum);
         float angle = Mathf.Atan(height / width), length = cells * Mathf.Sqrt(width * width + height * height) / 2 / cellNum;
         float dx = length * Mathf.Cos(angle) * (turn == 1 || turn == 3 ? 1 : -1);
         float dy = length * Mathf.Sin(angle) * (turn == 1 || turn == 4 ? 1 : -1);

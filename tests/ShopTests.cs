@@ -42,6 +42,10 @@ public class ShopTests : Play
         Until(() => Rows("Select * from Userinfo").Single()["ShowAD"] == "0");
         Wait(0.1f);
         Assert.True(Printed("advert: banner removed"));
+        server.Stop();
+        Tap("Btn_Buy100");
+        Wait(1);
+        Assert.Equal(0, Count("LoadLayer(Clone)"));
     }
 
     [Fact]

@@ -28,6 +28,7 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static implicit operator Num.Vector3(Vector3 v) => new Num.Vector3(v.x, v.y, v.z);
         public static explicit operator Vector3(Num.Vector3 v) => new Vector3(v.X, v.Y, v.Z);
         public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
@@ -116,6 +117,7 @@ namespace UnityEngine
         public static readonly string persistentDataPath = Directory.CreateDirectory(
             Environment.GetEnvironmentVariable("GAME_DATA") ?? Path.Combine(Environment.CurrentDirectory, "data")).FullName;
         public static string productName = "RabbitPuzzle";
+        public static string identifier = "com.example.rabbitpuzzle";
         public static RuntimePlatform platform => RuntimePlatform.Android;
 
         /// <summary>From the environment's language: zh_CN, zh_TW and zh_HK are Chinese, else English.</summary>

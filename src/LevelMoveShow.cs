@@ -55,8 +55,8 @@ public partial class LevelMoveShow : MonoBehaviour
         nodePoint.Clear();
         Debug.Log("清空表数据");
 
-        float jiaoTuxin = Mathf.Atan(nodeSize.x / nodeSize.y);
-        float jisiaoxin = Mathf.Atan(nodeSize.y / nodeSize.x);
+        float jiaoA = Mathf.Atan(nodeSize.x / nodeSize.y);
+        float jiaoB = Mathf.Atan(nodeSize.y / nodeSize.x);
         //初始化 点坐标
         for (int a = 0; a < cellnum; a++)
         {
@@ -66,11 +66,11 @@ public partial class LevelMoveShow : MonoBehaviour
                 // Each point steps down-left per column b and down-right per row a from the
                 // top-middle corner. The result is stored as a 0..1 fraction of the rect, so it
                 // can be used directly as an anchor.
-                nodePoint_.x = nodeSize.x / 2 - ((b) * (lineWidth / cellnum * Mathf.Sin(jiaoTuxin)));
-                nodePoint_.x = (nodePoint_.x + (lineWidth / cellnum * Mathf.Sin(jiaoTuxin)) * a) / nodeSize.x;
+                nodePoint_.x = nodeSize.x / 2 - (b * (lineWidth / cellnum * Mathf.Sin(jiaoA)));
+                nodePoint_.x = (nodePoint_.x + (lineWidth / cellnum * Mathf.Sin(jiaoA)) * a) / nodeSize.x;
 
-                nodePoint_.y = Mathf.Sin(jisiaoxin) * lineWidth / cellnum + b * (lineWidth / cellnum * Mathf.Sin(jisiaoxin));
-                nodePoint_.y = (nodePoint_.y + a * Mathf.Sin(jisiaoxin) * lineWidth / cellnum) / nodeSize.y;
+                nodePoint_.y = Mathf.Sin(jiaoB) * lineWidth / cellnum + b * (lineWidth / cellnum * Mathf.Sin(jiaoB));
+                nodePoint_.y = (nodePoint_.y + a * Mathf.Sin(jiaoB) * lineWidth / cellnum) / nodeSize.y;
                 nodePoint.Add(nodePoint_);
             }
         }
@@ -144,8 +144,8 @@ public partial class LevelMoveShow : MonoBehaviour
     {
         float lineWidth = CellWidth * 2;
         Vector2 nodeSize = GetComponent<RectTransform>().rect.size;
-        float jisiaoxin = Mathf.Atan(nodeSize.y / nodeSize.x);
-        lineWidth = lineWidth * Mathf.Cos(jisiaoxin);
+        float jiaoB = Mathf.Atan(nodeSize.y / nodeSize.x);
+        lineWidth = lineWidth * Mathf.Cos(jiaoB);
         return  lineWidth / BlockWidth;
     }
 
@@ -177,8 +177,7 @@ public partial class LevelMoveShow : MonoBehaviour
         }
         // The block is anchored midway between its two cells: the next column for horizontal
         // pieces and the next row for vertical ones.
-        Vector2 rBack = new Vector2((startPoint.x + endpoint.x) / 2, (startPoint.y + endpoint.y) / 2);
-        return rBack;
+        return new Vector2((startPoint.x + endpoint.x) / 2, (startPoint.y + endpoint.y) / 2);
     }
 
     public void RabbitBeginJump(List<GameObject> rabbit)
@@ -200,7 +199,6 @@ public partial class LevelMoveShow : MonoBehaviour
         nodeShowArrow = null;
 
         float itemCellWidth = ResetNodePoint(LevelInfo.Length);
-        Vector2 nodeSize = GetComponent<RectTransform>().rect.size;
         ItemCellWidth = itemCellWidth;
         gameState = 0;
 
@@ -295,9 +293,9 @@ public partial class LevelMoveShow : MonoBehaviour
                     GameObject target = hit.transform.gameObject;
                     Vector2 mouseLocalPoint1 = target.transform.InverseTransformPoint(hit.point);
                     mouseLocalPoint1.x = mouseLocalPoint1.x + nodeSize.x / 2;
-                    // Subtracting -y is the same as adding y. The point is shifted into the
-                    // board's bottom-left-origin space before the bounds check.
-                    mouseLocalPoint1.y = nodeSize.y - mouseLocalPoint1.y * (-1);
+                    // The point is shifted into the board's bottom-left-origin space before the
+                    // bounds check.
+                    mouseLocalPoint1.y = nodeSize.y + mouseLocalPoint1.y;
                     Rect nodeRect = new Rect(new Vector2(0, 0), nodeSize);
                     if (!nodeRect.Contains(mouseLocalPoint1))
                     {
@@ -335,7 +333,7 @@ public partial class LevelMoveShow : MonoBehaviour
         float jiao = Mathf.Atan(nodeSize.x / nodeSize.y);
         float itemWidth = ItemCellWidth * Mathf.Cos(jiao);
         // Converts the rect's corner angle from radians to degrees.
-        float baishou = 180 / (Mathf.PI / jiao);
+        float angleDu = 180 / (Mathf.PI / jiao);
         // Every grid point is tested, and a later match overwrites preTouchObj. A sound can play
         // once per matching point.
         for (int a = 0; a < nodePoint.Count; a++)
@@ -347,10 +345,10 @@ public partial class LevelMoveShow : MonoBehaviour
                 if (nodePointC.y < touchPoint.y)
                 {
                     float jAngle = Mathf.Atan(Mathf.Abs(touchPoint.y - nodePointC.y) / Mathf.Abs(touchPoint.x - nodePointC.x));
-                    float baishou2 = 180 / (Mathf.PI / jAngle);
+                    float jAngleDu = 180 / (Mathf.PI / jAngle);
                     // A hit requires the touch to lie inside the diamond-shaped cell, whose corner
                     // is checked against the rect's slope angle.
-                    if (baishou2 > (90 - baishou))
+                    if (jAngleDu > (90 - angleDu))
                     {
                         GetSelectItem(a);
                         CheckIsInHints();
@@ -371,8 +369,8 @@ public partial class LevelMoveShow : MonoBehaviour
                 if (nodePointC.y > touchPoint.y)
                 {
                     float jAngle = Mathf.Atan(Mathf.Abs(touchPoint.y - nodePointC.y) / Mathf.Abs(touchPoint.x - nodePointC.x));
-                    float baishou2 = 180 / (Mathf.PI / jAngle);
-                    if (baishou2 > (90 - baishou))
+                    float jAngleDu = 180 / (Mathf.PI / jAngle);
+                    if (jAngleDu > (90 - angleDu))
                     {
                         GetSelectItem(a);
                         CheckIsInHints();
@@ -400,22 +398,22 @@ public partial class LevelMoveShow : MonoBehaviour
         int ItemTag = itemLocal.GetBlockTag();
         // Blocks named "210" are laid out vertically (type 3), and everything else horizontally
         // (type 2).
-        int blockType = 2;
+        int blockType = (int)GameBlockType.Block_Heng;
         if (itemLocal.GetBlockName() == "210")
         {
-            blockType = 3;
+            blockType = (int)GameBlockType.Block_Su;
         }
 
         int px = ItemTag % 100;
         int py = ItemTag / 100;
 
         Vector2 ItemPoint = GetBlockPointByType(px, py, blockType, ItemCellNum);
-        ItemPoint.x = (nodeSize.x) * ItemPoint.x;
-        ItemPoint.y = (nodeSize.y) * ItemPoint.y;
-        float lenghtTuxin = Mathf.Sqrt(Mathf.Pow(touchPoint.x, 2) + Mathf.Pow(touchPoint.y, 2));
+        ItemPoint.x = nodeSize.x * ItemPoint.x;
+        ItemPoint.y = nodeSize.y * ItemPoint.y;
+        float moveLength = Mathf.Sqrt(Mathf.Pow(touchPoint.x, 2) + Mathf.Pow(touchPoint.y, 2));
         Vector2 cellNumArray;
         int Turn;
-        CheckItemMoveCell(px, py, touchPoint, lenghtTuxin, out cellNumArray, out Turn);
+        CheckItemMoveCell(px, py, touchPoint, moveLength, out cellNumArray, out Turn);
         if (Turn == -1)
         {
             return;
@@ -425,8 +423,8 @@ public partial class LevelMoveShow : MonoBehaviour
         float baseMaxNum = Mathf.Max(Mathf.Abs(cellNumArray.x), Mathf.Abs(cellNumArray.y));
         for (int a = 1; a <= baseMaxNum; a++)
         {
-            int ttx = (px);
-            int tty = (py);
+            int ttx = px;
+            int tty = py;
             if ((int)cellNumArray.x == 0)
             {
                 // Mathf.Abs(n)/n gives the direction sign, +1 or -1, per step.
@@ -442,7 +440,7 @@ public partial class LevelMoveShow : MonoBehaviour
                 return;
             }
         }
-        ItemMoveLength =lenghtTuxin;
+        ItemMoveLength = moveLength;
         ItemMoveTurn = Turn;
         Vector2 itemMovePoint = GetMovePoint(ItemPoint);
         itemMovePoint.x = itemMovePoint.x / nodeSize.x;
@@ -469,10 +467,10 @@ public partial class LevelMoveShow : MonoBehaviour
         int ItemTag = itemLocal.GetBlockTag();
         int nextItemTag = ItemTag + 1;
         string blockNameStr = itemLocal.GetBlockName();
-        int blockType = 2;
+        int blockType = (int)GameBlockType.Block_Heng;
         if (blockNameStr == "210")
         {
-            blockType = 3;
+            blockType = (int)GameBlockType.Block_Su;
             nextItemTag = ItemTag + 100;
         }
         GameObject itemNextBlock = getChildByTag(nextItemTag);
@@ -575,12 +573,12 @@ public partial class LevelMoveShow : MonoBehaviour
     {
         int pointX = pointTag % ItemCellNum;
         int pointY = pointTag / ItemCellNum;
-        GameObject itemshue = getChildByTag(pointX + pointY * 100);
-        if (itemshue != null)
+        GameObject blockLocal = getChildByTag(pointX + pointY * 100);
+        if (blockLocal != null)
         {
-            if (itemshue.activeSelf)
+            if (blockLocal.activeSelf)
             {
-                preTouchObj = itemshue;
+                preTouchObj = blockLocal;
                 return;
             }
         }
@@ -590,15 +588,15 @@ public partial class LevelMoveShow : MonoBehaviour
         if (pointX >= 0)
         {
 
-            itemshue = getChildByTag(pointX + pointY * 100 - 1);
-            if (itemshue != null)
+            blockLocal = getChildByTag(pointX + pointY * 100 - 1);
+            if (blockLocal != null)
             {
-                if (itemshue.activeSelf)
+                if (blockLocal.activeSelf)
                 {
-                    string blockName = itemshue.GetComponent<GameBlock>().GetBlockName();
+                    string blockName = blockLocal.GetComponent<GameBlock>().GetBlockName();
                     if ((blockName == "200") || (blockName == "500"))
                     {
-                        preTouchObj = itemshue;
+                        preTouchObj = blockLocal;
                         return;
                     }
                 }
@@ -609,15 +607,15 @@ public partial class LevelMoveShow : MonoBehaviour
         if (pointY < ItemCellNum)
         {
 
-            itemshue = getChildByTag(pointX + (pointY - 1) * 100);
-            if (itemshue != null)
+            blockLocal = getChildByTag(pointX + (pointY - 1) * 100);
+            if (blockLocal != null)
             {
-                if (itemshue.activeSelf)
+                if (blockLocal.activeSelf)
                 {
-                    string blockName = itemshue.GetComponent<GameBlock>().GetBlockName();
+                    string blockName = blockLocal.GetComponent<GameBlock>().GetBlockName();
                     if (blockName == "210")
                     {
-                        preTouchObj = itemshue;
+                        preTouchObj = blockLocal;
                         return;
                     }
                 }
@@ -748,29 +746,29 @@ public partial class LevelMoveShow : MonoBehaviour
     Vector2 GetMovePoint(Vector2 basePoint)
     {
         Vector2 nodeSize = GetComponent<RectTransform>().sizeDelta;
-        float jieduan = Mathf.Atan(nodeSize.y / nodeSize.x);
+        float jiao = Mathf.Atan(nodeSize.y / nodeSize.x);
         Vector2 rPoint = new Vector2(0, 0);
         if (ItemMoveTurn == 1)
         {
             // The slide follows the diamond's edge slope. Turns 1 and 2 run along one diagonal and
             // turns 3 and 4 along the other.
-            rPoint.x = basePoint.x + ItemMoveLength * Mathf.Cos(jieduan);
-            rPoint.y = basePoint.y + ItemMoveLength * Mathf.Sin(jieduan);
+            rPoint.x = basePoint.x + ItemMoveLength * Mathf.Cos(jiao);
+            rPoint.y = basePoint.y + ItemMoveLength * Mathf.Sin(jiao);
         }
         else if (ItemMoveTurn == 2)
         {
-            rPoint.x = basePoint.x - ItemMoveLength * Mathf.Cos(jieduan);
-            rPoint.y = basePoint.y - ItemMoveLength * Mathf.Sin(jieduan);
+            rPoint.x = basePoint.x - ItemMoveLength * Mathf.Cos(jiao);
+            rPoint.y = basePoint.y - ItemMoveLength * Mathf.Sin(jiao);
         }
         else if (ItemMoveTurn == 3)
         {
-            rPoint.x = basePoint.x + ItemMoveLength * Mathf.Cos(jieduan);
-            rPoint.y = basePoint.y - ItemMoveLength * Mathf.Sin(jieduan);
+            rPoint.x = basePoint.x + ItemMoveLength * Mathf.Cos(jiao);
+            rPoint.y = basePoint.y - ItemMoveLength * Mathf.Sin(jiao);
         }
         else
         {
-            rPoint.x = basePoint.x - ItemMoveLength * Mathf.Cos(jieduan);
-            rPoint.y = basePoint.y + ItemMoveLength * Mathf.Sin(jieduan);
+            rPoint.x = basePoint.x - ItemMoveLength * Mathf.Cos(jiao);
+            rPoint.y = basePoint.y + ItemMoveLength * Mathf.Sin(jiao);
         }
         return rPoint;
     }
@@ -881,19 +879,19 @@ public partial class LevelMoveShow : MonoBehaviour
         if ((directString == (int)GameBlockType.Block_Heng + "") || (directString == (int)GameBlockType.Block_boat + ""))
         {
             float jiao = Mathf.Atan(nodeSize.y / nodeSize.x);
-            float baishua = 180 / (Mathf.PI / jiao);
+            float angleDu = 180 / (Mathf.PI / jiao);
             Vector2 pdpoint1 = nodePoint[startX + startY * ItemCellNum];
             Vector2 pdpoint2 = nodePoint[startX + 1 + startY * ItemCellNum];
             // A move toward smaller x anchors the arrow at the block's first cell. Otherwise it
             // anchors at the second cell and turns by 180 degrees to point the other way.
             if (startX > endX)
             {
-                arrowRr.localRotation = Quaternion.Euler(0, 0, -baishua);
+                arrowRr.localRotation = Quaternion.Euler(0, 0, -angleDu);
                 arrowPort = new Vector2(pdpoint1.x, pdpoint1.y);
             }
             else
             {
-                arrowRr.localRotation = Quaternion.Euler(0, 0, 180 - baishua);
+                arrowRr.localRotation = Quaternion.Euler(0, 0, 180 - angleDu);
                 arrowPort = new Vector2(pdpoint2.x, pdpoint2.y);
             }
         }
@@ -901,17 +899,17 @@ public partial class LevelMoveShow : MonoBehaviour
         else
         {
             float jiao = Mathf.Atan(nodeSize.y / nodeSize.x);
-            float baishua = 180 / (Mathf.PI / jiao);
+            float angleDu = 180 / (Mathf.PI / jiao);
             Vector2 pdpoint1 = nodePoint[startX + startY * ItemCellNum];
             Vector2 pdpoint2 = nodePoint[startX + (startY + 1) * ItemCellNum];
             if (startY > endY)
             {
-                arrowRr.localRotation = Quaternion.Euler(0, 0, baishua + 180);
+                arrowRr.localRotation = Quaternion.Euler(0, 0, angleDu + 180);
                 arrowPort = new Vector2(pdpoint1.x, pdpoint1.y);
             }
             else
             {
-                arrowRr.localRotation = Quaternion.Euler(0, 0, baishua);
+                arrowRr.localRotation = Quaternion.Euler(0, 0, angleDu);
                 arrowPort = new Vector2(pdpoint2.x, pdpoint2.y);
             }
         }

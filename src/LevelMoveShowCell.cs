@@ -3,10 +3,10 @@ using UnityEngine;
 public partial class LevelMoveShow : MonoBehaviour
 {
     //拖动的象限 与要检测的格子
-    void CheckItemMoveCell(int px, int py, Vector3 touchPoint, float lenghtTuxin, out Vector2 cellNumArray, out int Turn)
+    void CheckItemMoveCell(int px, int py, Vector3 touchPoint, float moveLength, out Vector2 cellNumArray, out int Turn)
     {
         // Whole cells dragged, rounded the way TouchEnd rounds them.
-        int step = (int)(lenghtTuxin / ItemCellWidth + 0.5);
+        int step = (int)(moveLength / ItemCellWidth + 0.5);
         cellNumArray = new Vector2(0, 0);
         // Turns are the drag's quadrants: 1 and 2 run along the rows (y), 3 and 4 along the
         // columns (x). In turns 1 and 4 the first cell checked is the block's own hidden tail, so

@@ -112,9 +112,9 @@ public class GameLevelScrollItemCell : MonoBehaviour
 
         Transform TranBlo = gameBlock.transform.Find("Img_Block");
         RectTransform objBlockIcon = TranBlo.GetComponent<RectTransform>();
-        float cellBlockWidth = GetBlockScale(cellWidth, BlockType, objBlockIcon.sizeDelta.x);
+        float blockScale = GetBlockScale(cellWidth, BlockType, objBlockIcon.sizeDelta.x);
 
-        objRectBlock.localScale = new Vector3(cellBlockWidth, cellBlockWidth, cellBlockWidth);
+        objRectBlock.localScale = new Vector3(blockScale, blockScale, blockScale);
 
         // Names ending in 1 mark the second half of a two-cell block; it is hidden so each piece
         // is drawn once.

@@ -58,8 +58,8 @@ public class LevelActionShow : MonoBehaviour
         GameObject outJump = GameObject.Find("Img_OutJump");
         // Turns the position of '5' into a row index, one point for each of the CellNum rows. The
         // boat's head never sits in the last column, so the + 1 keeps it in its own row.
-        int random = (LevelInfo.IndexOf('5') + 1) / CellNum;
-        Vector2 InPoint = HaveShowPointList[random];
+        int boatRow = (LevelInfo.IndexOf('5') + 1) / CellNum;
+        Vector2 InPoint = HaveShowPointList[boatRow];
         Vector2 OutPoint = new Vector2(0, 0);
         // The out point sits one full line length across, and both points are turned into anchor
         // fractions of the panel.

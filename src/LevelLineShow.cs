@@ -7,9 +7,9 @@ public class LevelLineShow : MonoBehaviour
 
     /// <summary>
     /// Anchor and pivot sit at the line's start, and the zero position places it exactly on point.
-    /// Center picks the pivot's y edge, 0 or 1. The line runs height units along its x axis.
+    /// Center picks the pivot's y edge, 0 or 1. The line runs length units along its x axis.
     /// </summary>
-    void MakeShowLine(float height,float rotateDu,Vector2 point,int Center)
+    void MakeShowLine(float length,float rotateDu,Vector2 point,int Center)
     {
         GameObject showLinePanel = transform.Find("showLine").gameObject;
         GameObject showLine = Instantiate(cellLine);
@@ -17,7 +17,7 @@ public class LevelLineShow : MonoBehaviour
         showLine.transform.SetParent(showLinePanel.transform);
         tmpRectTransform.Rotate(new Vector3(0, 0, rotateDu));
         tmpRectTransform.localScale = new Vector3(1, 1, 1);
-        tmpRectTransform.sizeDelta = new Vector2(height, tmpRectTransform.sizeDelta.y);
+        tmpRectTransform.sizeDelta = new Vector2(length, tmpRectTransform.sizeDelta.y);
         tmpRectTransform.anchorMax = point;
         tmpRectTransform.anchorMin = point;
         tmpRectTransform.pivot = new Vector2(0, Center);
@@ -34,7 +34,7 @@ public class LevelLineShow : MonoBehaviour
         // two sets of lines are laid along different diagonals.
         float Radina = Mathf.Atan(showRunPanelSize.x / showRunPanelSize.y);
         // Radians to degrees: 180 * Radina / π.
-        float angleDu = 180 / (3.1415927f / Radina);
+        float angleDu = 180 / (Mathf.PI / Radina);
 
         // CellNum - 1 inner lines divide each axis into CellNum cells, e.g. 4 lines for a 5x5
         // grid.
@@ -47,7 +47,7 @@ public class LevelLineShow : MonoBehaviour
         }
 
         Radina= Mathf.Atan(showRunPanelSize.y / showRunPanelSize.x);
-        angleDu = 180 / (3.1415927f / Radina);
+        angleDu = 180 / (Mathf.PI / Radina);
 
         for (int i = 0; i < CellNum - 1; i++)
         {

@@ -52,10 +52,10 @@ public class AutoFit : MonoBehaviour
 
         // Anchors are fractions of the screen, e.g. a safe area from x=0 to 1080 on a 1080-wide
         // screen gives 0 to 1.
-        anchorMin.x /= (float)Screen.width;
-        anchorMin.y /= (float)Screen.height;
-        anchorMax.x /= (float)Screen.width;
-        anchorMax.y /= (float)Screen.height;
+        anchorMin.x /= Screen.width;
+        anchorMin.y /= Screen.height;
+        anchorMax.x /= Screen.width;
+        anchorMax.y /= Screen.height;
         Panel.anchorMin = anchorMin;
         Panel.anchorMax = anchorMax;
     }

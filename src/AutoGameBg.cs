@@ -15,8 +15,8 @@ public class AutoGameBg : MonoBehaviour
         float cy = Screen.height / rect.rect.height;
         float c = Mathf.Min(cx, cy);
         Vector2 size_now = new Vector2(rect.rect.width * c, rect.rect.height * c);
-        cx = (float)Screen.width / size_now.x;
-        cy = (float)Screen.height / size_now.y;
+        cx = Screen.width / size_now.x;
+        cy = Screen.height / size_now.y;
         // The larger ratio guarantees cover on both axes; the extra 0.1 adds margin against edge
         // gaps.
         c = Mathf.Max(cx, cy) + 0.1f;

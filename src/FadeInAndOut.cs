@@ -30,7 +30,7 @@ public class FadeInAndOut : MonoBehaviour
             // Requires an Image when there is no Text; with neither component this throws every
             // frame.
             Image testImg = GetComponent<Image>();
-            newColor = testImg.color; ;
+            newColor = testImg.color;
         }
 
         ChangeTime += Time.deltaTime;

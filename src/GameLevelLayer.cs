@@ -115,7 +115,6 @@ public class GameLevelLayer : MonoBehaviour
     private IEnumerator CallFreashList()
     {
         yield return new WaitForEndOfFrame();
-        GameObject backGround = btnRankOrder.transform.Find("Background").gameObject;
         bool OrderTime = btnRankOrder.GetComponent<Toggle>().isOn;
         HandleSQL.Instance.GetLevelDataSave(showFinishList, OrderTime, (ArrayList list) =>
         {

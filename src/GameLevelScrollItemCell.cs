@@ -20,13 +20,13 @@ public class GameLevelScrollItemCell : MonoBehaviour
     private float ResetNodePoint(int LevelLength)
     {
         // The layout string is a square board, e.g. 16 characters give a 4 by 4 grid.
-        int node_Num = (int)(Mathf.Sqrt(LevelLength));
+        int node_Num = (int)Mathf.Sqrt(LevelLength);
         Vector2 size = GetComponent<RectTransform>().rect.size;
 
         //控件的半对角线长度
         float CornerLenght = Mathf.Sqrt(Mathf.Pow(size.x / 2, 2) + Mathf.Pow(size.y / 2, 2));
         // A cell's edge is the half diagonal split into node_Num steps.
-        float cellWidth = CornerLenght / (float)node_Num;
+        float cellWidth = CornerLenght / node_Num;
         // Points are cached; they are only rebuilt when the grid size differs.
         if (nodePoint.Count == node_Num * node_Num)
         {
@@ -50,9 +50,9 @@ public class GameLevelScrollItemCell : MonoBehaviour
                 // the other, starting from the centre of the bottom edge.
                 pointA.x = size.x / 2 - j * (CornerLenght / node_Num * Mathf.Sin(jiaoA));
                 // Dividing by the control's size gives anchor coordinates between 0 and 1.
-                pointA.x = (pointA.x + CornerLenght / node_Num * Mathf.Sin(jiaoA) * (float)i) / (float)size.x;
-                pointA.y = Mathf.Sin(jiaoB) * CornerLenght / (float)node_Num + j * CornerLenght / (float)node_Num * Mathf.Sin(jiaoB);
-                pointA.y = (pointA.y + ((float)i * Mathf.Sin(jiaoB) * CornerLenght / node_Num)) / size.y;
+                pointA.x = (pointA.x + CornerLenght / node_Num * Mathf.Sin(jiaoA) * i) / size.x;
+                pointA.y = Mathf.Sin(jiaoB) * CornerLenght / node_Num + j * CornerLenght / node_Num * Mathf.Sin(jiaoB);
+                pointA.y = (pointA.y + (i * Mathf.Sin(jiaoB) * CornerLenght / node_Num)) / size.y;
                 nodePoint.Add(pointA);
             }
         }
@@ -168,8 +168,7 @@ public class GameLevelScrollItemCell : MonoBehaviour
             PointB = nodePoint[PointX + PointY * cellNum + 1];
         }
 
-        Vector2 PointRet = new Vector2((PointA.x + PointB.x) / 2f, (PointA.y + PointB.y) / 2f);
-        return PointRet;
+        return new Vector2((PointA.x + PointB.x) / 2f, (PointA.y + PointB.y) / 2f);
     }
 
 
@@ -180,7 +179,6 @@ public class GameLevelScrollItemCell : MonoBehaviour
     public void UpdateLevelItemCell(string gameInfo)
     {
         float cellWidth = ResetNodePoint(gameInfo.Length);
-        Vector2 size = GetComponent<RectTransform>().rect.size;
 
         int cellNum = (int)Mathf.Sqrt(gameInfo.Length);
 

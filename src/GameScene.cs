@@ -192,7 +192,7 @@ public class GameScene : MonoBehaviour
 
     public void BtnClick_GameMore()
     {
-        GameObject showLevelLayer = Instantiate(gameShowLevel, transform);
+        Instantiate(gameShowLevel, transform);
         GameObject.FindWithTag("Sound").GetComponent<HandleSound>().Sound_Btn();
     }
 

@@ -14,13 +14,13 @@ public class LevelActionShow : MonoBehaviour
     /// </summary>
     List<GameObject> MakeRabbitShow(GameObject inStep,GameObject OutStep)
     {
-        GameObject outInstantiateRabbit = (GameObject)Instantiate(waitRabbit,OutStep.transform);
+        GameObject outInstantiateRabbit = Instantiate(waitRabbit,OutStep.transform);
         RectTransform tmpRabbitRec = outInstantiateRabbit.GetComponent<RectTransform>();
         tmpRabbitRec.anchorMax = new Vector2(.5f, .5f);
         tmpRabbitRec.anchorMin = new Vector2(.5f, .5f);
         tmpRabbitRec.pivot = new Vector2(.5f, 0f);
 
-        GameObject inInstantiateRabbit = (GameObject)Instantiate(jumpRabbit, inStep.transform);
+        GameObject inInstantiateRabbit = Instantiate(jumpRabbit, inStep.transform);
         RectTransform tmpSetRectTransform = inInstantiateRabbit.GetComponent<RectTransform>();
         tmpSetRectTransform.anchorMax = new Vector2(.15f, 1f);
         tmpSetRectTransform.anchorMin = new Vector2(.15f, 1f);

@@ -17,9 +17,7 @@ public class NodeJumpAction : MonoBehaviour
 
     private int haveJumpNum;
 
-    public void ToJumpPoint(float jumpTime, Vector2 LengthPoint
-
-        , float jumpHeight, System.Action jumpfinish)
+    public void ToJumpPoint(float jumpTime, Vector2 LengthPoint, float jumpHeight, System.Action jumpfinish)
     {
         nodeFinishJump = jumpfinish;
 
@@ -27,10 +25,10 @@ public class NodeJumpAction : MonoBehaviour
         // steps. A zero step count makes the per-step divisions below infinite.
         nodeJumpNum = (int)((jumpTime / Time.fixedDeltaTime) + 0.5);
         haveJumpNum = 0;
-        nodeEachHeight = jumpHeight / (float)nodeJumpNum;
+        nodeEachHeight = jumpHeight / nodeJumpNum;
 
-        nodeEachLength.x = LengthPoint.x / (float)nodeJumpNum;
-        nodeEachLength.y = LengthPoint.y / (float)nodeJumpNum;
+        nodeEachLength.x = LengthPoint.x / nodeJumpNum;
+        nodeEachLength.y = LengthPoint.y / nodeJumpNum;
 
         nodeEndPoint.x = transform.localPosition.x + LengthPoint.x;
         nodeEndPoint.y = transform.localPosition.y + LengthPoint.y;

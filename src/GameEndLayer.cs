@@ -77,9 +77,9 @@ public class GameEndLayer : MonoBehaviour
         gameBestStep.GetComponent<Text>().text = "Moves: " + (showValue + 1);
     }
 
-    IEnumerator ShowLoveStar(GameObject particleObj, float ShowTag)
+    IEnumerator ShowLoveStar(GameObject particleObj, float WaitTime)
     {
-        yield return new WaitForSeconds(ShowTag);
+        yield return new WaitForSeconds(WaitTime);
         particleObj.transform.parent.gameObject.SetActive(true);
         ParticleSystem particle = particleObj.GetComponent<ParticleSystem>();
         particle.Play();
